@@ -343,7 +343,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     delegate(int channel) { return channel / 5.0 - 22; }),
                 new Standard(Band.WcdmaBandXII, Direction.Uplink, 
                     new PropertyLimits<int>(3702, 3767), 
-                    delegate(int channel) { return channel / 5.0 + 39.9; })
+                    delegate(int channel) { return channel / 5.0 - 39.9; })
             };
 
             // Downlink 4017 gives 803.4 - 55 = 748.4 MHz, and uplink 3792 gives 758.4 + 21 = 779.4
@@ -384,8 +384,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             };
 
             // The step here is 0.03 MHz rather than 0.2 MHz. Uplink 1 gives 825.03 MHz, 991 gives
-            // 825 + 0.03 * -32 = 824.04 MHz, and 1024 gives 815.04 MHz. Downlink 1024 uses channel
-            // - 1023, which gives 860.07 MHz.
+            // 825 + 0.03 * -32 = 824.04 MHz, and 1024 gives 815.04 MHz. Downlink 1024 gives 860.04 MHz,
+            // 45 MHz above its uplink.
             var wcdmaBandXIX = new List<Standard>
             {
                 new Standard(Band.WcdmaBandXIX, Direction.Uplink, 
@@ -405,7 +405,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     delegate(int channel) { return (channel - 1023) * 0.03 + 870; }),
                 new Standard(Band.WcdmaBandXIX, Direction.Downlink,
                     new PropertyLimits<int>(1024, 1323),
-                    delegate(int channel) { return (channel - 1023) * 0.03 + 860.04; })
+                    delegate(int channel) { return (channel - 1024) * 0.03 + 860.04; })
             };
 
             // The step is 0.05 MHz. Channel 0 gives 1850 MHz uplink, and 1199 gives 1909.95 MHz.

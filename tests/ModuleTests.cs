@@ -202,9 +202,7 @@ namespace M9xxxSupport.Tests
         private static byte[] Serialize(Dictionary<string, object> table)
         {
             var stream = new MemoryStream();
-#pragma warning disable SYSLIB0011
             new BinaryFormatter().Serialize(stream, table);
-#pragma warning restore SYSLIB0011
             return stream.ToArray();
         }
 

@@ -16,7 +16,7 @@ namespace M9xxxSupport.Example
 
             var levels = new List<double>();
             levels.PopulateFromStringCsv(" 1.5; 2.25\n\n-3 ");
-            Console.WriteLine("CSV list read and written back: {0}", levels.ToStringCsv());
+            Console.WriteLine("CSV list read and written back: {0}", levels.ToStringCsv().TrimEnd().Replace("\n", "; "));
 
             var filter = new M9xxxBasebandFilter();
             filter.ApplyQuadratureLH(0.01);

@@ -72,14 +72,13 @@ namespace Keysight.ModularInstruments.Core.Recording
         /// <summary>Appends a write, forwarded when forwarding is on.</summary>
         public void AppendAddressAndData(int barOffset, int data)
         {
-            AppendData(((barOffset >> 2) & 0x1FFFF) | mForwardingBits);
-            AppendData(data);
+            AppendWrite(barOffset, mForwardingBits, data);
         }
 
-        /// <summary>Appends a write of the master, which is never forwarded.</summary>
-        public void AppendMasterWrite(int barOffset, int stall, int data)
+        /// <summary>Appends a write whose address word carries the flag bits (the master's stall bits, or none).</summary>
+        public void AppendWrite(int barOffset, int flags, int data)
         {
-            AppendData(((barOffset >> 2) & 0x1FFFF) | stall);
+            AppendData(((barOffset >> 2) & 0x1FFFF) | flags);
             AppendData(data);
         }
 
@@ -92,8 +91,7 @@ namespace Keysight.ModularInstruments.Core.Recording
         {
             if (!mForwarding || bar != mForwardedBar)
             {
-                AppendData((mForwardingAddressOffset >> 2) & 0x1FFFF);
-                AppendData(bar);
+                AppendWrite(mForwardingAddressOffset, 0, bar);
                 mForwardedBar = bar;
                 mForwarding = true;
             }
@@ -152,7 +150,7 @@ namespace Keysight.ModularInstruments.Core.Recording
         /// <inheritdoc/>
         protected override void RecordWrite(int barOffset, int value)
         {
-            RecordingBuffer.AppendMasterWrite(barOffset, mStall, value);
+            RecordingBuffer.AppendWrite(barOffset, mStall, value);
         }
 
         /// <summary>Sends the recorded words to the control-stream FIFO of the platform driver.</summary>

@@ -211,7 +211,7 @@ namespace Keysight.ModularInstruments.Core.Breckenridge.Module
     {
         private static int mLastUniqueId;
         private readonly ISession mSession;
-        private readonly List<Timer> mTimers = new List<Timer>();
+        private readonly Timer mTimer;
         private double mTemperature;
 
         /// <summary>The settings given at initialization: Model, SerialNumber, Slot, Simulate, DisableLoadCal, ...</summary>
@@ -255,6 +255,7 @@ namespace Keysight.ModularInstruments.Core.Breckenridge.Module
             FileSystem = new MemoryFileSystem();
             SecureSettings = new SecureSettings();
             CalibrationVerification = new CalibrationVerification();
+            mTimer = new Timer(_ => ((CommonCoreEvents)CoreEvents).Raise((int)eCoreEvents.Timer));
         }
 
         private string GetValue(string key, string defaultValue)
@@ -379,14 +380,10 @@ namespace Keysight.ModularInstruments.Core.Breckenridge.Module
             }
         }
 
-        /// <summary>Raises the Timer event that many seconds from now.</summary>
+        /// <summary>Raises the Timer event that many seconds from now; a new start replaces a pending one.</summary>
         public void StartTimer(double seconds)
         {
-            lock (mTimers)
-            {
-                mTimers.Add(new Timer(_ => ((CommonCoreEvents)CoreEvents).Raise((int)eCoreEvents.Timer),
-                    null, (int)(seconds * 1000), Timeout.Infinite));
-            }
+            mTimer.Change((int)(seconds * 1000), Timeout.Infinite);
         }
     }
 }

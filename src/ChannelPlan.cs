@@ -189,7 +189,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     new PropertyLimits<int>(12, 287),
                     delegate(int channel) { return channel / 5.0 + 1850.1; }),
                 new Standard(Band.WcdmaBandII, Direction.Uplink, 
-                    new PropertyLimits<int>(350, 425),
+                    new PropertyLimits<int>(9262, 9538),
                     delegate(int channel) { return channel / 5.0; })
             };
 
@@ -210,7 +210,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             var wcdmaBandIV = new List<Standard>
             {
                 new Standard(Band.WcdmaBandIV, Direction.Downlink, 
-                    new PropertyLimits<int>(537, 1738),
+                    new PropertyLimits<int>(1537, 1738),
                     delegate(int channel) { return channel / 5.0 + 1805; }),
                 new Standard(Band.WcdmaBandIV, Direction.Downlink, 
                     new PropertyLimits<int>(1887, 2087),
@@ -223,7 +223,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     delegate(int channel) { return channel / 5.0 + 1380.1; })
             };
 
-            // Downlink 1007 gives 201.4 + 670.1 = 871.5 MHz. The 3257..4458 range uses channel /
+            // Downlink 1007 gives 201.4 + 670.1 = 871.5 MHz. The 4357..4458 range uses channel /
             // 5.0 with no offset.
             var wcdmaBandV = new List<Standard>
             {
@@ -231,7 +231,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     new PropertyLimits<int>(1007, 1087),
                     delegate(int channel) { return channel / 5.0 + 670.1; }),
                 new Standard(Band.WcdmaBandV, Direction.Downlink, 
-                    new PropertyLimits<int>(3257, 4458),
+                    new PropertyLimits<int>(4357, 4458),
                     delegate(int channel) { return channel / 5.0; }),
                 new Standard(Band.WcdmaBandV, Direction.Uplink, 
                     new PropertyLimits<int>(782, 862),
@@ -360,13 +360,12 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     new PropertyLimits<int>(3792, 3818), 
                     delegate(int channel) { return channel / 5.0 + 21; }),
                 new Standard(Band.WcdmaBandXIII, Direction.Uplink, 
-                    new PropertyLimits<int>(3702, 3767), 
-                    delegate(int channel) { return channel / 5.0 - 39.9; })
+                    new PropertyLimits<int>(3842, 3867), 
+                    delegate(int channel) { return channel / 5.0 + 11.1; })
             };
 
-            // Downlink 4117 gives 823.4 - 63 = 760.4 MHz. The second uplink range, 3492..3967,
-            // overlaps the first, so channels 3892..3918 always resolve through the first uplink
-            // entry.
+            // Downlink 4117 gives 823.4 - 63 = 760.4 MHz. The second uplink range, 3942..3967,
+            // sits 225 channels below the second downlink range.
             var wcdmaBandXIV = new List<Standard>
             {
                 new Standard(Band.WcdmaBandXIV, Direction.Downlink, 
@@ -379,7 +378,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     new PropertyLimits<int>(3892, 3918), 
                     delegate(int channel) { return channel / 5.0 + 12; }),
                 new Standard(Band.WcdmaBandXIV, Direction.Uplink, 
-                    new PropertyLimits<int>(3492, 3967), 
+                    new PropertyLimits<int>(3942, 3967), 
                     delegate(int channel) { return channel / 5.0 + 2.1; })
             };
 

@@ -102,10 +102,16 @@ namespace M9xxxSupport.Tests
             Assert.Equal(2112.4e6, ChannelPlan.Frequency(Band.WcdmaBandI, Direction.Downlink, 10562));
             Assert.Equal(1850e6, ChannelPlan.Frequency(Band.LteBandI, Direction.Uplink, 0));
             Assert.Equal(898.0125e6, ChannelPlan.Frequency(Band.LteBandV, Direction.Uplink, 801));
-            // The two mended ranges.
+            Assert.Equal(1710.2e6, ChannelPlan.Frequency(Band.Gsm1800, Direction.Uplink, 512));
+            // The mended ranges.
             Assert.Equal(700.5e6, ChannelPlan.Frequency(Band.WcdmaBandXII, Direction.Uplink, 3702));
             Assert.Equal(860.04e6, ChannelPlan.Frequency(Band.WcdmaBandXIX, Direction.Downlink, 1024));
             Assert.Equal(815.04e6, ChannelPlan.Frequency(Band.WcdmaBandXIX, Direction.Uplink, 1024));
+            Assert.Equal(1852.4e6, ChannelPlan.Frequency(Band.WcdmaBandII, Direction.Uplink, 9262), 1e-3);
+            Assert.Equal(2112.4e6, ChannelPlan.Frequency(Band.WcdmaBandIV, Direction.Downlink, 1537), 1e-3);
+            Assert.Equal(871.4e6, ChannelPlan.Frequency(Band.WcdmaBandV, Direction.Downlink, 4357), 1e-3);
+            Assert.Equal(779.5e6, ChannelPlan.Frequency(Band.WcdmaBandXIII, Direction.Uplink, 3842), 1e-3);
+            Assert.Equal(790.5e6, ChannelPlan.Frequency(Band.WcdmaBandXIV, Direction.Uplink, 3942), 1e-3);
 
             var outOfRange = Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.Egsm900, Direction.Uplink, 200));
             Assert.Equal(

@@ -267,11 +267,11 @@ namespace M9xxxSupport.Tests
             var block = new GenericMemoryBlock("ram", GenericMemoryBlock.MemoryBlockTypes.ComputerMemory, 16, null, memory);
             var bytes = new byte[] { 9, 1, 2, 3 };
             block.Write8(0, 1, 3, ref bytes);
-            var shorts = new short[] { 0x0504 };
-            block.Write16(4, 0, 1, ref shorts);
-            var words = new[] { 0x0A090807 };
-            block.Write32(8, 0, 1, ref words);
-            Assert.Equal(new byte[] { 1, 2, 3, 0, 4, 5, 0, 0, 7, 8, 9, 10 }, memory.Take(12));
+            var shorts = new short[] { -1, 0x0504, 0x0706 };
+            block.Write16(4, 1, 2, ref shorts);
+            var words = new[] { -1, 0x0A090807 };
+            block.Write32(8, 1, 1, ref words);
+            Assert.Equal(new byte[] { 1, 2, 3, 0, 4, 5, 6, 7, 7, 8, 9, 10 }, memory.Take(12));
 
             byte[] read8 = null;
             block.Read8(1, 2, ref read8);

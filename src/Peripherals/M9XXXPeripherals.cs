@@ -181,10 +181,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Peripherals
 				case MemoryBlockTypes.ComputerMemory:
 					if (mMemoryWriteProtect)
 						throw new OperationErrorException("Cannot write to memory.  WriteProtectEnabled!=0");
-					// offset is passed to validation but the conversion starts at data[0].
-					var dataCopy = ConvertInt16ToByte(data, (int)numberOfShorts);
+					var dataCopy = ConvertInt16ToByte(data, (int)(offset + numberOfShorts));
 					mTimer.Start();
-					Array.Copy(dataCopy, 0, mMemory, address, dataCopy.Length);
+					Array.Copy(dataCopy, 2 * offset, mMemory, address, 2 * numberOfShorts);
 					mTimer.Stop();
 					return;
 
@@ -209,9 +208,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Peripherals
 				case MemoryBlockTypes.ComputerMemory:
 					if (mMemoryWriteProtect)
 						throw new OperationErrorException("Cannot write to memory.  WriteProtectEnabled!=0");
-					var dataCopy = ConvertInt32ToByte(data, (int)numberOfWords);
+					var dataCopy = ConvertInt32ToByte(data, (int)(offset + numberOfWords));
 					mTimer.Start();
-					Array.Copy(dataCopy, 0, mMemory, address, dataCopy.Length);
+					Array.Copy(dataCopy, 4 * offset, mMemory, address, 4 * numberOfWords);
 					mTimer.Stop();
 					return;
 

@@ -189,8 +189,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             // overload and is logged and recorded separately.
             if (IsImmediate)
             {
-                base.RegWrite(barOffset, (int)value);
-                base.RegWrite(barOffset + 4, (int)(value >> 32));
+                RegWrite(barOffset, (int)value);
+                RegWrite(barOffset + 4, (int)(value >> 32));
             }
             else base.RegWrite(barOffset, value);
         }
@@ -230,9 +230,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         /// <param name="value">Value to write to the register</param>
         public override void RegWrite(AddressSpace space, int barOffset, int value)
         {
-            // In Immediate mode the space argument is ignored and the write is sent through the
-            // base class's default-bar overload.
-            if (IsImmediate) base.RegWrite(barOffset,value);
+            // In Immediate mode the space argument is ignored and the write is sent through this
+            // class's default-bar overload.
+            if (IsImmediate) RegWrite(barOffset,value);
             else base.RegWrite(space, barOffset, value);
         }
 
@@ -248,8 +248,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 // The halves are written low word first, which matches the default-bar 64-bit
                 // overload.
-                base.RegWrite(space, barOffset, (int)value);
-                base.RegWrite(space, barOffset + 4, (int)(value >> 32));
+                RegWrite(space, barOffset, (int)value);
+                RegWrite(space, barOffset + 4, (int)(value >> 32));
             }
             else base.RegWrite(space, barOffset, value);
         }

@@ -93,8 +93,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         {
             if (IsImmediate)
             {
-                base.RegWrite(barOffset, (int)value);
-                base.RegWrite(barOffset + 4, (int)(value >> 32));
+                RegWrite(barOffset, (int)value);
+                RegWrite(barOffset + 4, (int)(value >> 32));
             }
             else base.RegWrite(barOffset, value);
         }
@@ -126,7 +126,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 // In Immediate mode the space argument is ignored, so the write always goes
                 // through this module's default forwarding.
-                base.RegWrite(barOffset, value);
+                RegWrite(barOffset, value);
             }
             else
             {
@@ -160,8 +160,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 // Each half goes back into the AddressSpace int overload, which in Immediate mode
                 // ignores the space argument.
-                base.RegWrite(space, barOffset, (int)value);
-                base.RegWrite(space, barOffset + 4, (int)(value >> 32));
+                RegWrite(space, barOffset, (int)value);
+                RegWrite(space, barOffset + 4, (int)(value >> 32));
             }
             else 
             {

@@ -384,9 +384,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             wr.Close();
         }
         /// <summary>
-        /// Dumps the cached register values of modules whose model is listed, grouped per module;
-        /// offsets from all six spaces share one sorted map, so equal offsets in different spaces
-        /// overwrite each other.
+        /// Dumps the cached register values of modules whose model is listed, grouped per module
+        /// and address space, each space sorted by offset.
         /// </summary>
         public static void DumpRegStates2(string ext, string[] modelsToInclude)
         {
@@ -417,14 +416,13 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                             }
                         }
 
-                    }
-
-                    {
-                        foreach (var item in sortedInSpace)
                         {
-                            wr.WriteLine(item.Key.ToString("X8") + "   " + item.Value.ToString("X8"));
+                            foreach (var item in sortedInSpace)
+                            {
+                                wr.WriteLine(item.Key.ToString("X8") + "   " + item.Value.ToString("X8"));
+                            }
+                            sortedInSpace.Clear();
                         }
-                        sortedInSpace.Clear();
                     }
                 }
             }

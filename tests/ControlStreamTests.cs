@@ -97,6 +97,11 @@ namespace M9xxxSupport.Tests
             Assert.Equal(ImmediatePairs, Fifo);
             Assert.Equal(ImmediatePairs, Recorded);
 
+            // A 64-bit write goes out low word first; an AddressSpace write of the slave is forwarded.
+            mMasterDriver.RegWrite(0x48, 9L << 32 | 8);
+            mSlaveDriver.RegWrite(AddressSpace.PxiBar0, 0x4C, 10);
+            Assert.Equal(new[] { 0x12, 8, 0x13, 9, FwdOffset >> 2, SlaveBar, 1 << 17 | 0x4C >> 2, 10 }, Fifo.Skip(ImmediatePairs.Length));
+
             ControlStreamSupport.SetValue("Mode=Off");
             Assert.Equal(PCIeRegDriver.DefaultTimeout, mMaster.Session.Timeout);
             var log = ReadOnly("log*.txt");
@@ -104,12 +109,14 @@ namespace M9xxxSupport.Tests
             Assert.StartsWith("#     OrgAddr", log[1]);
             Assert.Equal("0002  0x0040    0    0    0x00000010    0x00000005", log.Single(l => l.StartsWith("0002")));
             Assert.Equal("0004  0x0044    1    0    0x00020011    0x00000006", log.Single(l => l.StartsWith("0004")));
-            Assert.Equal(4, log.Count(l => char.IsDigit(l[0])));
+            Assert.Equal("0006  0x004C    0    0    0x00000013    0x00000009", log.Single(l => l.StartsWith("0006")));
+            Assert.Equal("0008  0x004C    1    0    0x00020013    0x0000000A", log.Single(l => l.StartsWith("0008")));
+            Assert.Equal(8, log.Count(l => char.IsDigit(l[0])));
             Assert.Contains("--- To:M9312A", log);
 
             // Outside Immediate mode a direct write does nothing.
             mMasterDriver.DirectWrite(0x40, 7);
-            Assert.Equal(ImmediatePairs, Fifo);
+            Assert.Equal(ImmediatePairs.Length + 8, Fifo.Count);
         }
 
         [Fact]
@@ -184,13 +191,20 @@ namespace M9xxxSupport.Tests
             Assert.EndsWith("TrigThreshld2", disassembly.Single(l => l.StartsWith("0002")));
             Assert.Equal("0002    0x00000044  1 0    0x00020011    0x00000006   TrigThreshld2", disassembly.Single(l => l.StartsWith("0002")));
 
+            var twin = new Register("Bar2Twin", 0x40, new PCIeRegDriver(new[] { mSlave.Session }, AddressSpace.PxiBar2));
+            twin.Write32(0x77);
+            mSlave.RegManager.Add(new IRegister[] { twin });
             ControlStreamSupport.DumpRegStates(Path.Combine(mFolder, "forced"), true);
             var dump = ReadOnly("forced*.reg.txt");
             Assert.Equal("---------------- M9300A PxiBar0", dump[0]);
             Assert.Contains(dump, l => l.StartsWith("00000040   00000000   TrigThreshld1"));
             Assert.DoesNotContain(dump, l => l.Contains("InterruptSet"));
             ControlStreamSupport.DumpRegStates2("two", new[] { "M9312A" });
-            Assert.Equal("---------------- M9312A   PxiBar0", ReadOnly("log*two.reg.txt")[0]);
+            var two = ReadOnly("log*two.reg.txt");
+            Assert.Equal("---------------- M9312A   PxiBar0", two[0]);
+            int bar2 = Array.IndexOf(two, "---------------- M9312A   PxiBar2");
+            Assert.Contains("00000040   00000000", two.Take(bar2));
+            Assert.Equal(new[] { "00000040   00000077" }, two.Skip(bar2 + 1));
             ControlStreamSupport.SetValue("Mode=Off");
 
             mMasterDriver.RecordingBuffer.AppendData(1);

@@ -8,6 +8,7 @@ namespace Keysight.ModularInstruments.Core.DspLib
     /// <summary>
     /// A complex number.
     /// </summary>
+    [Serializable]
     public struct Complex
     {
         /// <summary>Real part.</summary>
@@ -98,8 +99,9 @@ namespace Keysight.ModularInstruments.Core.DspLib
         }
 
         /// <summary>
-        /// Discrete Fourier transform of the first n points of x, in place. direction -1 is the
-        /// forward transform (e^-j), +1 the inverse (e^+j); neither is scaled.
+        /// Discrete Fourier transform of the first n points of x, in place. direction -1 sums
+        /// x[k]·e^+j2πkn/N (a response to its impulse response), +1 sums x[n]·e^-j2πkn/N (back);
+        /// neither is scaled.
         /// </summary>
         public static void fft(Complex[] x, int n, int direction)
         {
@@ -109,7 +111,7 @@ namespace Keysight.ModularInstruments.Core.DspLib
                 Complex sum = 0;
                 for (int t = 0; t < n; t++)
                 {
-                    double angle = direction * 2 * Math.PI * ((long)k * t % n) / n;
+                    double angle = -direction * 2 * Math.PI * ((long)k * t % n) / n;
                     sum += x[t] * new Complex(Math.Cos(angle), Math.Sin(angle));
                 }
                 result[k] = sum;

@@ -230,15 +230,21 @@ namespace M9xxxSupport.Tests
             ChannelFilterHelper.PreventCircularConvolution(ref flat);
             Assert.All(flat, v => AssertComplex(1, 0, v));
 
-            // A response whose forward transform is a single tap keeps it in the lower half and
-            // loses it in the upper half.
-            var early = Enumerable.Range(0, 8).Select(k => DspExtensions.MakeUnitPhaser(2 * Math.PI * 2 * k / 8)).ToArray();
-            var late = Enumerable.Range(0, 8).Select(k => DspExtensions.MakeUnitPhaser(2 * Math.PI * 6 * k / 8)).ToArray();
+            // A response delayed by 2 of 8 samples keeps its tap; one delayed by 6 loses it.
+            var early = Enumerable.Range(0, 8).Select(k => DspExtensions.MakeUnitPhaser(-2 * Math.PI * 2 * k / 8)).ToArray();
+            var late = Enumerable.Range(0, 8).Select(k => DspExtensions.MakeUnitPhaser(-2 * Math.PI * 6 * k / 8)).ToArray();
             var kept = early.Duplicate();
             ChannelFilterHelper.PreventCircularConvolution(ref early, ref late);
             for (int k = 0; k < 8; k++)
                 AssertComplex(kept[k].re, kept[k].im, early[k]);
             Assert.All(late, v => AssertComplex(0, 0, v));
+
+            // The baseline filter's main lobe, delayed by 8 of 32 taps, is kept.
+            var lobe = ChannelFilterHelper.GenerateBaselineChannelFilter(16, 8);
+            var windowed = lobe.Duplicate();
+            ChannelFilterHelper.PreventCircularConvolution(ref windowed);
+            for (int k = 0; k < 32; k++)
+                Assert.True((windowed[k] - lobe[k]).Mag() < 0.2, "bin " + k);
 
             // The delay is clamped to N/2 = 4 bins of phase ramp.
             var ramped = Enumerable.Repeat(new Complex(1, 0), 8).ToArray();

@@ -32,11 +32,17 @@ namespace Keysight.ModularInstruments.Common.IO
         /// <summary>Reads a 32-bit register.</summary>
         int Read(AddressSpace space, int offset);
 
-        /// <summary>Writes a 32-bit register; a write-one-to-clear register clears the bits written as 1.</summary>
+        /// <summary>
+        /// Writes a 32-bit register; a write-one-to-clear register clears the bits written as 1,
+        /// and a write into a FIFO window is appended to that space's FIFO.
+        /// </summary>
         void Write(AddressSpace space, int offset, int value);
 
         /// <summary>Makes a register a status register whose bits are cleared by writing 1.</summary>
         void SetWriteOneToClear(AddressSpace space, int offset);
+
+        /// <summary>Makes the space a FIFO window: every word written into it is appended to its FIFO.</summary>
+        void SetFifoWindow(AddressSpace space);
 
         /// <summary>The words written to the FIFO of the space, oldest first.</summary>
         List<int> Fifo(AddressSpace space);
@@ -56,6 +62,7 @@ namespace Keysight.ModularInstruments.Common.IO
         private readonly Dictionary<Tuple<AddressSpace, int>, int> mRegisters = new Dictionary<Tuple<AddressSpace, int>, int>();
         private readonly HashSet<Tuple<AddressSpace, int>> mWriteOneToClear = new HashSet<Tuple<AddressSpace, int>>();
         private readonly Dictionary<AddressSpace, List<int>> mFifos = new Dictionary<AddressSpace, List<int>>();
+        private readonly HashSet<AddressSpace> mFifoWindows = new HashSet<AddressSpace>();
         private readonly Dictionary<string, double> mLevels = new Dictionary<string, double>();
 
         /// <inheritdoc/>
@@ -72,6 +79,12 @@ namespace Keysight.ModularInstruments.Common.IO
         /// <inheritdoc/>
         public void Write(AddressSpace space, int offset, int value)
         {
+            if (mFifoWindows.Contains(space))
+            {
+                List<int> fifo = Fifo(space);
+                lock (fifo) fifo.Add(value);
+                return;
+            }
             var key = Tuple.Create(space, offset);
             lock (mRegisters)
             {
@@ -83,6 +96,12 @@ namespace Keysight.ModularInstruments.Common.IO
         public void SetWriteOneToClear(AddressSpace space, int offset)
         {
             lock (mRegisters) mWriteOneToClear.Add(Tuple.Create(space, offset));
+        }
+
+        /// <inheritdoc/>
+        public void SetFifoWindow(AddressSpace space)
+        {
+            mFifoWindows.Add(space);
         }
 
         /// <inheritdoc/>

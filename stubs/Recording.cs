@@ -57,6 +57,12 @@ namespace Keysight.ModularInstruments.Core.Recording
         public void Clear()
         {
             BufferIndex = 0;
+            DisablePeerForwarding();
+        }
+
+        /// <summary>Ends forwarding: the next forwarded write records its target again.</summary>
+        public void DisablePeerForwarding()
+        {
             mForwarding = false;
             mForwardingBits = 0;
         }
@@ -121,9 +127,9 @@ namespace Keysight.ModularInstruments.Core.Recording
         protected int mStall;
 
         /// <summary>
-        /// Creates the master over the platform driver; the control stream is sent to the FIFO of
-        /// controlStreamBar, and forwarding targets are written to the register at
-        /// forwardingAddressOffset. The control registers are those the sequencer uses.
+        /// Creates the master over the platform driver; controlStreamBar is the device's FIFO
+        /// window, where the control stream is sent, and forwarding targets are written to the
+        /// register at forwardingAddressOffset. The control registers are those the sequencer uses.
         /// </summary>
         public RecordingMasterDriver(ISession[] sessions, IRegDriver platformDriver, AddressSpace controlStreamBar,
             IRegister resumeReg, IRegister eventReg, IRegister timerReg, IRegister statusReg,
@@ -133,6 +139,8 @@ namespace Keysight.ModularInstruments.Core.Recording
         {
             mPlatformDriver = platformDriver;
             mControlStreamBar = controlStreamBar;
+            foreach (ISession session in platformDriver.Sessions)
+                session.SetFifoWindow(controlStreamBar);
         }
 
         /// <summary>True while writes are recorded; starting a recording empties the buffer.</summary>
@@ -150,6 +158,7 @@ namespace Keysight.ModularInstruments.Core.Recording
         /// <inheritdoc/>
         protected override void RecordWrite(int barOffset, int value)
         {
+            RecordingBuffer.DisablePeerForwarding();
             RecordingBuffer.AppendWrite(barOffset, mStall, value);
         }
 

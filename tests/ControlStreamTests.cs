@@ -27,6 +27,7 @@ namespace M9xxxSupport.Tests
         private SimulatedModule mMaster, mSlave;
         private CsParams mParams;
         private ModifiedRecordingMasterDriver mMasterDriver;
+        private ChunkNotingDriver mMasterPlatform;
         private IRecordingDriver mSlaveDriver;
 
         public ControlStreamTests()
@@ -46,7 +47,7 @@ namespace M9xxxSupport.Tests
         {
             // A new master's sessions reach the immediate driver only when Bar changes.
             ControlStreamSupport.SetValue("Bar=0");
-            mMaster = SimulatedModule.Create("M9300A");
+            mMaster = SimulatedModule.Create("M9300A", false, mMasterPlatform = new ChunkNotingDriver());
             IRegDriver d = mMaster.RegDriver;
             var control = new Reg32Enumerable("CsControl", 0x120, d);
             control.AddField(CsControl.Stream, 0, 1);
@@ -63,6 +64,22 @@ namespace M9xxxSupport.Tests
             var slavePlatform = new PCIeRegDriver(new ISession[] { new SimulatedSession() }, AddressSpace.PxiBar0) { InternalBAR = SlaveBar };
             mSlave = SimulatedModule.Create("M9312A", false, slavePlatform);
             mSlaveDriver = ControlStreamSupport.CreateSlaveDriver(mSlave, slavePlatform.Sessions, new IRegDriver[] { slavePlatform }, mMasterDriver);
+        }
+
+        /// <summary>A platform driver that notes the length of each array write.</summary>
+        private sealed class ChunkNotingDriver : PCIeRegDriver
+        {
+            public readonly List<int> Chunks = new List<int>();
+
+            public ChunkNotingDriver() : base(new ISession[] { new SimulatedSession() }, AddressSpace.PxiBar0)
+            {
+            }
+
+            public override void ArrayWrite(AddressSpace bar, int barOffset, int[] data32, int length)
+            {
+                Chunks.Add(length);
+                base.ArrayWrite(bar, barOffset, data32, length);
+            }
         }
 
         private List<int> Fifo { get { return mMaster.Session.Fifo(AddressSpace.PxiBar2); } }
@@ -158,8 +175,9 @@ namespace M9xxxSupport.Tests
                 "0003  0x0048    0    0    0x00000012    0x00000007",
             });
             ControlStreamSupport.Play(played, ControlStreamSupport.PlayMode.Block, 0, 0.2);
-            Assert.True(SpinWait.SpinUntil(() => mMaster.RegDriver.RegRead(AddressSpace.PxiBar2, 0) == 0x12, 5000));
-            Assert.Equal(new[] { 0x12, 7, 0x11, 6 }, ((PCIeRegDriver)mMaster.RegDriver).ArrayRead32(AddressSpace.PxiBar2, 0, 4));
+            Assert.True(SpinWait.SpinUntil(() => Fifo.Count >= 8, 5000));
+            Assert.Equal(new[] { 0x120 >> 2, 3, 0x10, 5, 0x11, 6, 0x12, 7 }, Fifo);
+            Assert.Equal(new[] { 4, 2 }, mMasterPlatform.Chunks);
             Assert.Equal(ControlStreamSupport.ModeEnum.Off, ControlStreamSupport.Mode);
         }
 
@@ -170,9 +188,10 @@ namespace M9xxxSupport.Tests
             mMasterDriver.Record = true;
             mMasterDriver.RegWrite(0x40, 5);
             mSlaveDriver.RegWrite(0x44, 6);
-            mSlaveDriver.ArrayWrite(768, new[] { 11, 12 }, 2);
+            mSlaveDriver.ArrayWrite(768, new[] { 11 }, 1);
             mMasterDriver.RegWrite(0x44, 8);
-            int[] stream = { 0x10, 5, FwdOffset >> 2, SlaveBar, 0x20011, 6, 0x200C0, 11, 0x200C1, 12, 0x11, 8 };
+            mSlaveDriver.RegWrite(772, 12);
+            int[] stream = { 0x10, 5, FwdOffset >> 2, SlaveBar, 0x20011, 6, 0x200C0, 11, 0x11, 8, FwdOffset >> 2, SlaveBar, 0x200C1, 12 };
             Assert.Equal(stream, Recorded);
             Assert.Equal(0, mMaster.RegDriver.RegRead(0x40));
 
@@ -185,7 +204,7 @@ namespace M9xxxSupport.Tests
             ControlStreamSupport.SetValue("Mode=Diag,Log=" + LogPath);
             ControlStreamSupport.SaveControlStream(mMasterDriver.RecordingBuffer);
             var disassembly = ReadOnly("log*.cs.txt");
-            Assert.Contains("--- To:M9312A PxiBar0", disassembly);
+            Assert.Equal(2, disassembly.Count(l => l == "--- To:M9312A PxiBar0"));
             Assert.Contains("--- To:M9300A PxiBar0", disassembly);
             Assert.EndsWith("TrigThreshld1", disassembly.Single(l => l.StartsWith("0000")));
             Assert.EndsWith("TrigThreshld2", disassembly.Single(l => l.StartsWith("0002")));
@@ -219,8 +238,8 @@ namespace M9xxxSupport.Tests
             mMasterDriver.RegWrite(0x44, 6);
             mMasterDriver.RegWrite(0x48, 7);
             mMasterDriver.SendControlBuffer(mMasterDriver.RecordingBuffer, 5000);
-            Assert.Equal(new[] { 0x12, 7, 0x11, 6 }, ((PCIeRegDriver)mMaster.RegDriver).ArrayRead32(AddressSpace.PxiBar2, 0, 4));
-            Assert.Empty(Fifo);
+            Assert.Equal(new[] { 0x10, 5, 0x11, 6, 0x12, 7 }, Fifo);
+            Assert.Equal(new[] { 4, 2 }, mMasterPlatform.Chunks);
             mMasterDriver.Record = false;
         }
 

@@ -63,22 +63,19 @@ namespace Keysight.ModularInstruments.Core.Events
         public CoreWaitObject(int eventMask, bool clear)
         {
             EventMask = eventMask;
-            Clear = clear;
         }
 
         /// <inheritdoc/>
         public int EventMask { get; private set; }
-
-        /// <summary>Whether the bits are cleared when the wait ends.</summary>
-        public bool Clear { get; private set; }
     }
 }
 
 namespace Keysight.ModularInstruments.Core.Event
 {
     /// <summary>
-    /// The event model of a module: handlers kept per event mask; a raised event sets its pending
-    /// bits and, while events are enabled, calls the handlers of every mask it matches.
+    /// The event model of a module: handlers kept per event mask, a repeated handler for the
+    /// same mask once; a raised event sets its pending bits and, while events are enabled, calls
+    /// the handlers of every mask it matches.
     /// </summary>
     public class CoreEvents : ICoreEvents
     {
@@ -92,7 +89,12 @@ namespace Keysight.ModularInstruments.Core.Event
         /// <inheritdoc/>
         public void AddHandler(int eventMask, EventHandler handler, bool serviceInBackground)
         {
-            lock (mHandlers) mHandlers.Add(new KeyValuePair<int, EventHandler>(eventMask, handler));
+            var entry = new KeyValuePair<int, EventHandler>(eventMask, handler);
+            lock (mHandlers)
+            {
+                if (!mHandlers.Contains(entry))
+                    mHandlers.Add(entry);
+            }
         }
 
         /// <inheritdoc/>

@@ -142,13 +142,14 @@ namespace Keysight.ModularInstruments.Core.Utility
     {
         /// <summary>
         /// Creates the folder under the user's (or, when perUser is false, the common) application
-        /// data and returns the full path of the file in it.
+        /// data (creating that too when the machine lacks it) and returns the full path of the
+        /// file in it.
         /// </summary>
         public static string CreateDirectory(bool perUser, string folder, string file)
         {
             string root = Environment.GetFolderPath(perUser
                 ? Environment.SpecialFolder.LocalApplicationData
-                : Environment.SpecialFolder.CommonApplicationData);
+                : Environment.SpecialFolder.CommonApplicationData, Environment.SpecialFolderOption.Create);
             string directory = Path.Combine(root, folder);
             Directory.CreateDirectory(directory);
             return Path.Combine(directory, file);

@@ -329,21 +329,14 @@ namespace Keysight.ModularInstruments.Core.Peripherals
     }
 
     /// <summary>
-    /// Holds a module's peripherals and memory blocks.
+    /// The base of a module's peripheral manager.
     /// </summary>
     public class CorePeripheralManager : IPeripheralManager
     {
-        /// <summary>Creates the manager.</summary>
+        /// <summary>Creates the manager of the peripherals and memory blocks.</summary>
         public CorePeripheralManager(IPeripheralApi[] peripherals, IMemoryBlock[] memories)
         {
-            Peripherals = peripherals;
-            MemoryBlocks = memories;
         }
-
-        /// <summary>The peripherals.</summary>
-        public IPeripheralApi[] Peripherals { get; private set; }
-        /// <summary>The memory blocks.</summary>
-        public IMemoryBlock[] MemoryBlocks { get; private set; }
     }
 }
 

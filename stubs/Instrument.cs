@@ -18,7 +18,7 @@ namespace Keysight.ModularInstruments
         /// <summary>An id unique to this instrument in the process.</summary>
         int UniqueId { get; }
 
-        /// <summary>The model number, e.g. M9312A.</summary>
+        /// <summary>The model number of the module.</summary>
         string ModelNumber { get; }
     }
 

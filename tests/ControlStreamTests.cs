@@ -42,7 +42,7 @@ namespace M9xxxSupport.Tests
 
         private string LogPath { get { return Path.Combine(mFolder, "log"); } }
 
-        /// <summary>A master module (M9300A) and a slave (M9312A), joined as a driver joins them.</summary>
+        /// <summary>A master module and a slave, joined as a driver joins them.</summary>
         private void Build(int fifoSize = -1)
         {
             // A new master's sessions reach the immediate driver only when Bar changes.

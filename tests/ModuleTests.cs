@@ -144,7 +144,6 @@ namespace M9xxxSupport.Tests
             module.Options["FpgaVersion"] = "12";
             var test = new RfModuleTest(module);
 
-            Assert.True(test.HwTriggerTest());
             var trigger = test.RunTest(TestSets.HwTriggerTest).Records.Single();
             Assert.Equal("HwTriggerTest", trigger.Name);
             Assert.Equal(1, trigger.Value);

@@ -549,8 +549,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             for (int i = 0; i < vec.Length / 2; i++)
             {
                 int j = 2 * i;
-                // Multiplies by the negated factor, which flips the sign of every product.
-                var mul = new Complex( vec[j], vec[j + 1] ) * -by[i];
+                // Divides by the factor, undoing MultiplyInterlevedInPlace.
+                var mul = new Complex( vec[j], vec[j + 1] ) / by[i];
                 vec[j] = mul.re;
                 vec[j + 1] = mul.im;
             }

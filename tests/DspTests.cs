@@ -49,6 +49,11 @@ namespace M9xxxSupport.Tests
             var interleaved = new[] { new Complex(1, 2), new Complex(3, 4) }.ConvertToInterleavedRealImag();
             Assert.Equal(new double[] { 1, 2, 3, 4 }, interleaved);
             AssertComplex(3, 4, interleaved.ConvertFromInterleavedRealImagToComplex()[1]);
+            var factors = new[] { new Complex(0, 2), new Complex(1, -1) };
+            interleaved.MultiplyInterlevedInPlace(factors);
+            interleaved.MultiplyInterlevedInPlaceInv(factors);
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(i + 1, interleaved[i], Digits);
 
             var mid = DspExtensions.Interpolate(new[] { new Complex(0, 0) }, new[] { new Complex(4, 2) }, 2, 1);
             AssertComplex(2, 1, mid[0]);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -104,7 +105,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 }
                 else
                 {
-                    sb.Append( key );
+                    sb.Append( Convert.ToString( key, CultureInfo.InvariantCulture ) );
                 }
                 sb.Append( "\n" );
             }
@@ -120,7 +121,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             var sb = new StringBuilder();
             foreach (var kvp in dic)
             {
-                sb.Append( kvp.Key );
+                sb.Append( Convert.ToString( kvp.Key, CultureInfo.InvariantCulture ) );
                 sb.Append( "," );
                 if (typeof( TV ).IsArray)
                 {
@@ -128,7 +129,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 }
                 else
                 {
-                    sb.Append( kvp.Value );
+                    sb.Append( Convert.ToString( kvp.Value, CultureInfo.InvariantCulture ) );
                 }
                 sb.Append( "\n" );
             }
@@ -172,8 +173,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
             int count = strings.Count();
             var t = Array.CreateInstance( elementType, count );
-            // TypeDescriptor conversion follows the current culture, so "1.5" depends on the
-            // decimal separator.
+            // Values are read in the invariant culture, as ToStringCsv writes them.
             var c = TypeDescriptor.GetConverter( elementType );
 
             var idx = 0;
@@ -181,7 +181,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 if (!String.IsNullOrWhiteSpace( strVal ))
                 {
-                    object converted = c.ConvertFromString( strVal );
+                    object converted = c.ConvertFromString( null, CultureInfo.InvariantCulture, strVal );
                     t.SetValue( converted, idx++ );
                 }
             }
@@ -197,7 +197,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             var b = new StringBuilder();
             foreach (var e in arr)
             {
-                b.Append( e );
+                b.Append( Convert.ToString( e, CultureInfo.InvariantCulture ) );
                 b.Append( ',' );
             }
             if (b.Length > 0)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Keysight.ModularInstruments.Core.DspLib;
@@ -195,16 +196,16 @@ namespace Keysight.ModularInstruments.M9xxxSupport
          }
 
         /// <summary>
-        /// Needs at least eight comma-separated numbers; fewer throws IndexOutOfRangeException, and
-        /// parsing uses the current culture, so a comma decimal separator would break the split.
+        /// Needs at least eight comma-separated numbers; fewer throws IndexOutOfRangeException.
+        /// Numbers are read in the invariant culture, as ToStringCsv writes them.
         /// </summary>
         public void FromStringCsv(string csv)
         {
             string[] elements = csv.Split(',');            
-            h11 = new Complex(double.Parse(elements[0]), double.Parse(elements[1]));
-            h12 = new Complex(double.Parse(elements[2]), double.Parse(elements[3]));
-            h21 = new Complex(double.Parse(elements[4]), double.Parse(elements[5]));
-            h22 = new Complex(double.Parse(elements[6]), double.Parse(elements[7]));
+            h11 = new Complex(double.Parse(elements[0], CultureInfo.InvariantCulture), double.Parse(elements[1], CultureInfo.InvariantCulture));
+            h12 = new Complex(double.Parse(elements[2], CultureInfo.InvariantCulture), double.Parse(elements[3], CultureInfo.InvariantCulture));
+            h21 = new Complex(double.Parse(elements[4], CultureInfo.InvariantCulture), double.Parse(elements[5], CultureInfo.InvariantCulture));
+            h22 = new Complex(double.Parse(elements[6], CultureInfo.InvariantCulture), double.Parse(elements[7], CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -488,7 +489,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
         public static string ToStringCsv(this Complex v)
         {
-            return v.re + "," + v.im;
+            return v.re.ToString(CultureInfo.InvariantCulture) + "," + v.im.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Keysight.ModularInstruments.M9xxxSupport
 {
@@ -16,10 +17,10 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         /// <returns>The object with its type changed.</returns>
         public static T ChangeType<T>(this Object obj)
         {
-            // Goes through Convert.ChangeType, so the object must implement IConvertible unless it
-            // is already of type T. A null object gives default(T) for a reference type and throws
-            // for a value type.
-            return (T)Convert.ChangeType(obj, typeof(T));
+            // Goes through Convert.ChangeType in the invariant culture, the form the CSV helpers
+            // write, so the object must implement IConvertible unless it is already of type T. A
+            // null object gives default(T) for a reference type and throws for a value type.
+            return (T)Convert.ChangeType(obj, typeof(T), CultureInfo.InvariantCulture);
         }
 
         /// <summary>

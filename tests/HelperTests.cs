@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -77,7 +78,7 @@ namespace M9xxxSupport.Tests
             settings.Offsets[1] = new[] { 6 };
             settings.Gains["q"] = 0.5;
             settings.Gains["i"] = 0.25;
-            settings.Filter[1] = new Keysight.ModularInstruments.M9xxxSupport.H2X2(2, 0, 0, 3);
+            settings.Filter[1] = new Keysight.ModularInstruments.M9xxxSupport.H2X2(2, 0, 0, 3.5);
 
             string xml = settings.XmlSerializeToString();
             var doc = new XmlDocument();
@@ -92,7 +93,23 @@ namespace M9xxxSupport.Tests
             Assert.Equal(new[] { "i", "q" }, back.Gains.Keys);
             Assert.Equal(0.5, back.Gains["q"]);
             Assert.Equal(1e6, back.Filter.FrequencyResolution);
-            Assert.Equal(3, back.Filter[1].h22.re);
+            Assert.Equal(3.5, back.Filter[1].h22.re);
+
+            // Under a culture whose decimal separator is a comma the text is the same and reads back.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(xml, settings.XmlSerializeToString());
+                back = xml.XmlDeserializeFromString<DriverSettings>();
+                Assert.Equal(settings.Levels, back.Levels);
+                Assert.Equal(0.5, back.Gains["q"]);
+                Assert.Equal(3.5, back.Filter[1].h22.re);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -97,8 +97,8 @@ namespace Keysight.ModularInstruments.Core.Register
         public string Name { get; private set; }
         /// <inheritdoc/>
         public string NameBase { get { return Name; } }
-        /// <inheritdoc/>
-        public int SizeInBytes { get { return 4; } }
+        /// <summary>Size in bytes: 4 unless set.</summary>
+        public int SizeInBytes { get; set; } = 4;
         /// <inheritdoc/>
         public RegType RegType { get; private set; }
         /// <inheritdoc/>

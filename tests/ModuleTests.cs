@@ -47,6 +47,13 @@ namespace M9xxxSupport.Tests
                 if (barOffset == 0x80)
                     Sessions[0].Levels["N1"] = value / 16.0;
             }
+
+            public override void RegWrite(int barOffset, long value)
+            {
+                base.RegWrite(barOffset, value);
+                if (barOffset == 0x80)
+                    Sessions[0].Levels["N1"] = value / 16.0;
+            }
         }
 
         [Fact]
@@ -83,6 +90,11 @@ namespace M9xxxSupport.Tests
             var fieldOnHardware = new TestResults(InternalTestType.Standard, null);
             new RegisterSweepTest(module, table, "N1", register.Field(CommonTrigThreshldBF.Polarity)).SelfTest(fieldOnHardware);
             Assert.Equal(new[] { 1.0, 3.0 }, fieldOnHardware.Records.Select(r => r.Value));
+
+            // A 64-bit register takes each row's value through its driver's 64-bit write.
+            var wideResults = new TestResults(InternalTestType.Standard, null);
+            new RegisterSweepTest(module, table, "N1", new Register("Wide", 0x80, module.RegDriver) { SizeInBytes = 8 }).SelfTest(wideResults);
+            Assert.Equal(new[] { 1 / 16.0, 3 / 16.0 }, wideResults.Records.Select(r => r.Value));
         }
 
         private sealed class ThrowingDac : IBitField

@@ -183,8 +183,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
         }
 
         /// <summary>
-        /// Only fields and 32-bit registers are written. For a 64-bit register no write takes
-        /// place, yet the node is still measured for every row.
+        /// Writes the row's value to the field or register, then measures the node; a 64-bit
+        /// register takes the value through its driver's 64-bit write.
         /// </summary>
         private void SweepDataPoints()
         {
@@ -201,6 +201,10 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
                 {
                     mReg.Write32((int)mDataPointTable[i][DP_REG_VAL_IDX]);
                     mReg.Apply(true);
+                }
+                else
+                {
+                    mReg.Driver.RegWrite(mReg.Offset, (long)mDataPointTable[i][DP_REG_VAL_IDX]);
                 }
 
                 // The simulated value from column 3 is passed so a reading can still be produced

@@ -134,6 +134,10 @@ namespace M9xxxSupport.Tests
             Assert.Equal(
                 "Channel 200 is out of range for valid channels [1,124] for E-GSM 900 Uplink\n" +
                 "Channel 200 is out of range for valid channels [975,1024] for E-GSM 900 Uplink", outOfRange.Message);
+            // Channels below the mended Band IV and V downlink and Band XIV uplink ranges are refused.
+            Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandIV, Direction.Downlink, 1000));
+            Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandV, Direction.Downlink, 4000));
+            Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandXIV, Direction.Uplink, 3600));
 
             var direction = Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.Gsm850, (Direction)7, 1));
             Assert.Equal("The direction (device) specified, 7, is not valid for the band Gsm850.", direction.Message);

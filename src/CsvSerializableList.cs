@@ -17,9 +17,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			// ReadInnerXml consumes the element; items read are added to whatever the list already
-			// holds.
-			var inner = reader.ReadInnerXml();
+			// Reading the element's text consumes the element; items read are added to whatever the
+			// list already holds.
+			var inner = reader.ReadElementContentAsString();
 			CollectionHelpers.PopulateFromStringCsv(this, inner);
 		}
 

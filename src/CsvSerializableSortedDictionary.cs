@@ -17,7 +17,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			var inner = reader.ReadInnerXml();
+			var inner = reader.ReadElementContentAsString();
 			// TK must be IConvertible so keys can be read back from their text form.
 			CollectionHelpers.PopulateFromStringCsv(this, inner );
 		}

@@ -19,7 +19,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			var inner = reader.ReadInnerXml();
+			var inner = reader.ReadElementContentAsString();
 			// Parsed entries go through the SortedList, so they are reordered by key.
 			CollectionHelpers.PopulateFromStringCsv(this, inner );
 		}

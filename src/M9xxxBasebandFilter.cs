@@ -226,16 +226,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 			FrequencyResolution = 0.0;
 			Coefficients = null;
 
-			// Any failure leaves the object with zero resolution and null coefficients instead of
-			// throwing.
-			try
-			{
-				FrequencyResolution = info.GetDouble("FrequencyResolution");
-				Coefficients = H2X2.AsArrayFromStringCsv(info.GetString("Coefficients"));
-			}
-			catch (Exception)
-			{
-			}
+			// A missing field or unreadable coefficients throw to the caller.
+			FrequencyResolution = info.GetDouble("FrequencyResolution");
+			Coefficients = H2X2.AsArrayFromStringCsv(info.GetString("Coefficients"));
 		}
 		#endregion
 
@@ -251,33 +244,28 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
 		public void ReadXml(XmlReader reader)
 		{
-			try
+			// Steps past the wrapper start element; the loop ends after consuming the wrapper's
+			// end element. Malformed XML throws to the caller.
+			reader.Read();
+			while (!reader.EOF)
 			{
-				// Steps past the wrapper start element; the loop ends after consuming the
-				// wrapper's end element.
-				reader.Read();
-				while (!reader.EOF)
+				if (reader.NodeType == XmlNodeType.Element)
 				{
-					if (reader.NodeType == XmlNodeType.Element)
-					{
-						if (reader.Name == "FrequencyResolution")
-							FrequencyResolution = Double.Parse(reader.ReadElementContentAsString());
-						else if (reader.Name == "Coefficients")
-							Coefficients = H2X2.AsArrayFromStringCsv(reader.ReadElementContentAsString());
-						else
-							reader.Skip();
-					}
-					else if (reader.NodeType == XmlNodeType.EndElement)
-					{
-						reader.Read();
-						break;
-					}
+					if (reader.Name == "FrequencyResolution")
+						FrequencyResolution = Double.Parse(reader.ReadElementContentAsString());
+					else if (reader.Name == "Coefficients")
+						Coefficients = H2X2.AsArrayFromStringCsv(reader.ReadElementContentAsString());
 					else
-						reader.Read();
+						reader.Skip();
 				}
-			} 
-			catch (XmlException)
-			{ }
+				else if (reader.NodeType == XmlNodeType.EndElement)
+				{
+					reader.Read();
+					break;
+				}
+				else
+					reader.Read();
+			}
 		}
 
 		public XmlSchema GetSchema()

@@ -203,9 +203,7 @@ namespace M9xxxSupport.Tests
             Assert.Equal(2, fromInfo.Length);
             AssertComplex(2, 0, fromInfo[1].h22);
 
-            var missing = new M9xxxBasebandFilter(new SerializationInfo(typeof(M9xxxBasebandFilter), new FormatterConverter()), new StreamingContext());
-            Assert.Equal(0, missing.FrequencyResolution);
-            Assert.Null(missing.Coefficients);
+            Assert.Throws<SerializationException>(() => new M9xxxBasebandFilter(new SerializationInfo(typeof(M9xxxBasebandFilter), new FormatterConverter()), new StreamingContext()));
         }
 
         [Fact]

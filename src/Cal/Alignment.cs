@@ -373,7 +373,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
                 {
                     LogMessage(module, LogLevel.Debug, String.Format("Opening alignment file: {0}", filename));
 
-                    Stream data = OpenData(module, filename, fileSystemType);
+                    using Stream data = OpenData(module, filename, fileSystemType);
 
                     if (data == null)
                     {

@@ -56,8 +56,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
 
         public void AddModuleCalibrationMonitorEvent(IModule module, CorrectionsMonitorHandler handler)
         {
-            // Adding a second handler for the same module replaces the dictionary entry, but the
-            // old delegate stays subscribed and can no longer be removed through the module.
+            // Adding a second handler for the same module unsubscribes the old one first.
+            RemoveModuleCalibrationMonitorEvent(module);
             mModuleHandlers[module] = handler;
             CalibrationMonitorEvent += handler;
         }

@@ -102,10 +102,10 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
         /// <param name="e"></param>
         public static void OnFrontPanelTriggerDetected(object sender, EventArgs e)
         {
-            // Counts every trigger callback. It resets rather than sets the event, so the WaitOne
-            // calls below always run their full timeout instead of returning early.
+            // Counts every trigger callback and sets the event, so the WaitOne calls below return
+            // as soon as a trigger arrives.
             mSelfTestFrontPanelTriggerCount++;
-            mSelfTestFrontPanelTriggerEvent.Reset();
+            mSelfTestFrontPanelTriggerEvent.Set();
         }
 
         /// <summary>

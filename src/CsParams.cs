@@ -46,7 +46,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         }
 
         /// <summary>
-        /// Size of the FIFO in bytes
+        /// Size of the FIFO in 32-bit words
         /// </summary>
         public int FifoSize = -1;
 

@@ -630,11 +630,11 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         /// <param name="length"></param>
         public void WriteArray(int[] array, int length)
         {
-            // The first chunk is limited to the room the FIFO reports now. The scratch buffer is
-            // sized from that first reading and is not resized afterwards.
+            // The first chunk is limited to the room the FIFO reports now. The scratch buffer holds
+            // the largest chunk, mFifoSize words.
             int fifoStateVal = mFifoStateReg.Read32();
 
-            int[] data = new int[fifoStateVal];
+            int[] data = new int[mFifoSize];
             int numWordsToWrite = fifoStateVal; // use all room left
 
             int index = 0;
@@ -653,9 +653,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 index += numWords;
                 
                 // After each chunk the loop spins, yielding the thread, until the state register
-                // reads at least mFifoSize * 4. The next chunk size then comes from that reading.
-                // If the register never reaches this level, the loop never ends.
-                int maxLen = mFifoSize * 4;
+                // reports the whole FIFO, mFifoSize words, free. The next chunk size then comes
+                // from that reading.
+                int maxLen = mFifoSize;
                 while ((numWordsToWrite = mFifoStateReg.Read32()) < maxLen)
                 {
                     Thread.Sleep(0);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Keysight.ModularInstruments.Common.IO;
 using Keysight.ModularInstruments.Core.Event;
 using Keysight.ModularInstruments.Core.Events;
@@ -58,7 +59,6 @@ namespace M9xxxSupport.Tests
             mParams = new CsParams(fwd, new Register("CsResume", 0x104, d), mMaster.CommonReg.Event, new Register("CsStatus", 0x108, d),
                 new Register("CsProgress", 0x10C, d), fifoState, new Register("CsTimer", 0x114, d), new Register("TimeoutTimer", 0x118, d),
                 control.Field(CsControl.Stream), control.Field(CsControl.Forward)) { FifoSize = fifoSize };
-            d.RegWrite(0x110, 1 << 20);
             mMasterDriver = (ModifiedRecordingMasterDriver)ControlStreamSupport.CreateMasterDriver(mMaster, mParams);
 
             var slavePlatform = new PCIeRegDriver(new ISession[] { new SimulatedSession() }, AddressSpace.PxiBar0) { InternalBAR = SlaveBar };
@@ -66,7 +66,10 @@ namespace M9xxxSupport.Tests
             mSlaveDriver = ControlStreamSupport.CreateSlaveDriver(mSlave, slavePlatform.Sessions, new IRegDriver[] { slavePlatform }, mMasterDriver);
         }
 
-        /// <summary>A platform driver that notes the length of each array write.</summary>
+        /// <summary>
+        /// A platform driver that notes the length of each array write, over a FIFO of four words
+        /// that reports two words free before the first chunk and drains after each.
+        /// </summary>
         private sealed class ChunkNotingDriver : PCIeRegDriver
         {
             public readonly List<int> Chunks = new List<int>();
@@ -79,6 +82,11 @@ namespace M9xxxSupport.Tests
             {
                 Chunks.Add(length);
                 base.ArrayWrite(bar, barOffset, data32, length);
+            }
+
+            public override int RegRead(int barOffset)
+            {
+                return barOffset == 0x110 ? (Chunks.Count == 0 ? 2 : 4) : base.RegRead(barOffset);
             }
         }
 
@@ -177,7 +185,7 @@ namespace M9xxxSupport.Tests
             ControlStreamSupport.Play(played, ControlStreamSupport.PlayMode.Block, 0, 0.2);
             Assert.True(SpinWait.SpinUntil(() => Fifo.Count >= 8, 5000));
             Assert.Equal(new[] { 0x120 >> 2, 3, 0x10, 5, 0x11, 6, 0x12, 7 }, Fifo);
-            Assert.Equal(new[] { 4, 2 }, mMasterPlatform.Chunks);
+            Assert.Equal(new[] { 2, 4 }, mMasterPlatform.Chunks);
             Assert.Equal(ControlStreamSupport.ModeEnum.Off, ControlStreamSupport.Mode);
         }
 
@@ -237,9 +245,9 @@ namespace M9xxxSupport.Tests
             mMasterDriver.RegWrite(0x40, 5);
             mMasterDriver.RegWrite(0x44, 6);
             mMasterDriver.RegWrite(0x48, 7);
-            mMasterDriver.SendControlBuffer(mMasterDriver.RecordingBuffer, 5000);
+            Assert.True(Task.Run(() => mMasterDriver.SendControlBuffer(mMasterDriver.RecordingBuffer, 5000)).Wait(5000));
             Assert.Equal(new[] { 0x10, 5, 0x11, 6, 0x12, 7 }, Fifo);
-            Assert.Equal(new[] { 4, 2 }, mMasterPlatform.Chunks);
+            Assert.Equal(new[] { 2, 4 }, mMasterPlatform.Chunks);
             mMasterDriver.Record = false;
         }
 

@@ -980,7 +980,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
         /// <summary>
         /// Resets all module and slave state; it must run before CreateSlaveDriver, SetValue or
-        /// Play. Bar is set after mSessions so the immediate driver is built for PxiBar2.
+        /// Play. Bar is set after mSessions so the immediate driver is built for PxiBar2, and
+        /// rebuilt for a new master's sessions even when Bar is already 2.
         /// </summary>
         public static RecordingMasterDriver CreateMasterDriver(ICoreModule module, CsParams csParams)
         {
@@ -990,6 +991,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             mModules.Add(module);
             mMasterModule = module;
             mSessions = mMasterModule.RegDriver.Sessions;
+            mBar = -1;
             Bar = 2;
             mMasterDriver = new ModifiedRecordingMasterDriver(mMasterModule.RegDriver, AddressSpace, csParams);
             return mMasterDriver;

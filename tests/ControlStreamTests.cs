@@ -46,8 +46,6 @@ namespace M9xxxSupport.Tests
         /// <summary>A master module and a slave, joined as a driver joins them.</summary>
         private void Build(int fifoSize = -1)
         {
-            // A new master's sessions reach the immediate driver only when Bar changes.
-            ControlStreamSupport.SetValue("Bar=0");
             mMaster = SimulatedModule.Create("M9300A", false, mMasterPlatform = new ChunkNotingDriver());
             IRegDriver d = mMaster.RegDriver;
             var control = new Reg32Enumerable("CsControl", 0x120, d);

@@ -150,9 +150,10 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 case "M9303A": return M9303_INTERNAL_BAR;
                 case "M9300A": return M9300_INTERNAL_BAR;
-                // The model string here differs from the one returned by InternalBarToModelNumber
-                // for the same constant, so the two lookups do not round-trip for M9311.
+                // Both M9311 strings map to the constant, so InternalBarToModelNumber's "M9311B"
+                // round-trips.
                 case "M9311A": return M9311_INTERNAL_BAR;
+                case "M9311B": return M9311_INTERNAL_BAR;
                 case "M9312A": return M9312_INTERNAL_BAR;
             }
             // Unknown models map to 0, which is not one of the internal BAR constants.
@@ -303,8 +304,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     string[] words = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (words.Length < 6)
                     {
-                        // words[0] throws on a blank line because there are no words.
-                        throw new InternalApplicationException("Error at line:" + words[0]);
+                        // A blank line has no words, so its message names no line.
+                        throw new InternalApplicationException("Error at line:" + (words.Length > 0 ? words[0] : ""));
                     }
                     int addr = (int)new Int32Converter().ConvertFromString(words[4]);
                     int data = (int)new Int32Converter().ConvertFromString(words[5]);
@@ -515,7 +516,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             if (Mode != ModeEnum.Diag) return;
             if (LogPath == "") return;
 
-            StreamWriter wr = new StreamWriter(GetFilePath(LogPath, ".cs.txt"));
+            using StreamWriter wr = new StreamWriter(GetFilePath(LogPath, ".cs.txt"));
             int[] buffer = recBuffer.Buffer;
             // The buffer holds address/data pairs, so an odd index means a partial pair and the
             // whole dump is refused.

@@ -133,11 +133,16 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 int altBarAddr;
                 if (mBarAddrs.TryGetValue(space, out altBarAddr))
                 {
-                    // The alternate BAR is reset only when the base call returns normally. If the
-                    // base call throws, it stays set and changes forwarding for later writes.
+                    // The alternate BAR is reset even when the base call throws.
                     mAltPeerForwardedModulesBAR = altBarAddr;
-                    base.RegWrite(space, barOffset, value);
-                    mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    try
+                    {
+                        base.RegWrite(space, barOffset, value);
+                    }
+                    finally
+                    {
+                        mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    }
                 }
                 else
                 {
@@ -169,8 +174,14 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 if (mBarAddrs.TryGetValue(space, out altBarAddr))
                 {
                     mAltPeerForwardedModulesBAR = altBarAddr;
-                    base.RegWrite(space, barOffset, value);
-                    mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    try
+                    {
+                        base.RegWrite(space, barOffset, value);
+                    }
+                    finally
+                    {
+                        mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    }
                 }
                 else
                 {
@@ -190,8 +201,14 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 if (mBarAddrs.TryGetValue(bar, out altBarAddr))
                 {
                     mAltPeerForwardedModulesBAR = altBarAddr;
-                    base.ArrayWrite(bar, barOffset, data32, length);
-                    mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    try
+                    {
+                        base.ArrayWrite(bar, barOffset, data32, length);
+                    }
+                    finally
+                    {
+                        mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    }
                 }
                 else
                 {
@@ -210,8 +227,14 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 if (mBarAddrs.TryGetValue(bar, out altBarAddr))
                 {
                     mAltPeerForwardedModulesBAR = altBarAddr;
-                    base.ArrayWrite(bar, barOffset, data32, length, offset);
-                    mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    try
+                    {
+                        base.ArrayWrite(bar, barOffset, data32, length, offset);
+                    }
+                    finally
+                    {
+                        mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    }
                 }
                 else
                 {
@@ -450,8 +473,14 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 if (mBarAddrs.TryGetValue(bar, out altBarAddr))
                 {
                     mAltPeerForwardedModulesBAR = altBarAddr;
-                    base.ArrayWrite(bar, barOffset, data8, startByte, numBytes);
-                    mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    try
+                    {
+                        base.ArrayWrite(bar, barOffset, data8, startByte, numBytes);
+                    }
+                    finally
+                    {
+                        mAltPeerForwardedModulesBAR = INVALID_BAR_ADDR;
+                    }
                 }
                 else
                 {

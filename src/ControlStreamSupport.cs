@@ -47,19 +47,19 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         {
             get
             {
-                // The address-space enum is laid out so Bar 0..5 maps to value 11..16;
-                // DumpRegStates relies on the same +11 mapping when it walks all six spaces.
-                return (AddressSpace)(Bar + 11);
+                // Bar 0..5 maps to PxiBar0..PxiBar5; DumpRegStates relies on the same mapping
+                // when it walks all six spaces.
+                return AddressSpace.PxiBar0 + Bar;
             }
         }
         public static IRegDriver ImmediateRegDriver { get; private set; }
         public static string LogPath { get; private set; }
         public static ListStatusEnum ListStatus = ListStatusEnum.Idle;
 
-        public const int M9311_INTERNAL_BAR = -793772032;
-        public const int M9312_INTERNAL_BAR = -805306368;
-        public const int M9303_INTERNAL_BAR = -789577728;
-        public const int M9300_INTERNAL_BAR = -783269888;
+        public const int M9311_INTERNAL_BAR = unchecked((int)0xD0B0_0000);
+        public const int M9312_INTERNAL_BAR = unchecked((int)0xD000_0000);
+        public const int M9303_INTERNAL_BAR = unchecked((int)0xD0F0_0000);
+        public const int M9300_INTERNAL_BAR = unchecked((int)0xD150_4000);
         static bool mSkipLog = false;
         /// <summary>
         /// -1 ensures the first assignment of Bar (0 in the static constructor) counts as a change.
@@ -91,12 +91,12 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         }
 
         const string LOG_HEADER = "#     OrgAddr   PF   Stall      Addr          Value";
-        static Dictionary<Tuple<ICoreModule, Keysight.ModularInstruments.Common.IO.AddressSpace>, IRegister[]> mRegisters = new Dictionary<Tuple<ICoreModule, Keysight.ModularInstruments.Common.IO.AddressSpace>, IRegister[]>();
+        static Dictionary<Tuple<ICoreModule, AddressSpace>, IRegister[]> mRegisters = new Dictionary<Tuple<ICoreModule, AddressSpace>, IRegister[]>();
 
         #region Write BAR2 history (suppress redundant writes)
         const int FORWARDING_OFF = -1;
         static int mLastForwardingAddr = FORWARDING_OFF;
-        static bool mIsFowardSettingChanging = false;
+        static bool mIsForwardSettingChanging = false;
         static ILogger mLogger = LogManager.RootLogger;
         static readonly AutoResetEvent mClearTimerEvent = new AutoResetEvent(false);
 
@@ -327,8 +327,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 // auto-off and flush below while the write is still running.
                 new System.Threading.Thread(() =>
                 {
-                    var rr = buffer.ToArray();
-                    mMasterDriver.WriteArray(rr, rr.Length);
+                    var pairs = buffer.ToArray();
+                    mMasterDriver.WriteArray(pairs, pairs.Length);
                 }).Start();
             }
             if (autoOff > 0)
@@ -403,7 +403,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 {
                     for (int space = 0; space < 6; space++)
                     {
-                        var addrSpace = (AddressSpace)(space + 11);
+                        var addrSpace = AddressSpace.PxiBar0 + space;
                         IRegister[] regs = GetModuleRegisters(module, addrSpace);
                         if (regs.Length > 0)
                         {
@@ -449,7 +449,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             {
                 for (int space = 0; space < 6; space++)
                 {
-                    var addrSpace = (AddressSpace)(space + 11);
+                    var addrSpace = AddressSpace.PxiBar0 + space;
                     IRegister[] regs = GetModuleRegisters(module, addrSpace);
                     if (regs.Length > 0)
                     {
@@ -532,7 +532,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             for (int i = 0; i < (recBuffer.BufferIndex + 1) / 2; i++)
             {
                 int orgAddr = buffer[i * 2];
-                int d2 = buffer[i * 2 + 1];
+                int data = buffer[i * 2 + 1];
                 // Bit 17 of the recorded address word is the PF flag and bit 31 is the stall flag;
                 // both are reported separately and then dropped from addr by the mask below.
                 bool pf = (orgAddr & 0x20000) != 0;
@@ -554,7 +554,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                         for (int regId = 0; regId < slave.Underlier.Length; regId++)
                         {
                             var reg = slave.Underlier[regId];
-                            if (d2 == reg.InternalBAR)
+                            if (data == reg.InternalBAR)
                             {
                                 model = ((IInstrument)slave.RecordDriver.mModule).ModelNumber;
                                 wr.WriteLine("--- To:" + model + " " + reg.AddressSpace);
@@ -591,7 +591,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                         }
                     }
                 }
-                wr.WriteLine(i.ToString().PadLeft(4, '0') + "    0x" + addr.ToString("X8") + "  " + (pf ? "1 " : "0 ") + (stall ? "1 " : "0 ") + "   0x" + orgAddr.ToString("X8") + "    0x" + d2.ToString("X8") + "   " + name);
+                wr.WriteLine(i.ToString().PadLeft(4, '0') + "    0x" + addr.ToString("X8") + "  " + (pf ? "1 " : "0 ") + (stall ? "1 " : "0 ") + "   0x" + orgAddr.ToString("X8") + "    0x" + data.ToString("X8") + "   " + name);
             }
             wr.Close();
         }
@@ -604,7 +604,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
             for (int i = 0; i < (recBuffer.BufferIndex + 1) / 2; i++)
             {
                 int orgAddr = buffer[i * 2];
-                int d2 = buffer[i * 2 + 1];
+                int data = buffer[i * 2 + 1];
                 // Same decoding as SaveControlStream, but only the target model is tracked,
                 // because Purge needs it to decide which writes to keep.
                 bool pf = (orgAddr & 0x20000) > 0;
@@ -618,7 +618,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                         for (int regId = 0; regId < slave.Underlier.Length; regId++)
                         {
                             var reg = slave.Underlier[regId];
-                            if (d2 == reg.InternalBAR)
+                            if (data == reg.InternalBAR)
                             {
                                 model = ((IInstrument)slave.RecordDriver.mModule).ModelNumber;
                                 isSlave = true;
@@ -640,48 +640,48 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
                 // Kept pairs are copied unchanged, with the original address word, so the result
                 // can be written back as a control stream.
-                if (!Purge(model, addr, d2))
+                if (!Purge(model, addr, data))
                 {
                     filtered.Add(orgAddr);
-                    filtered.Add(d2);
+                    filtered.Add(data);
                 }
             }
             return filtered.ToArray();
         }
         /// <summary>
-        /// The second argument is the decoded byte offset, not the raw recorded word. Only M9312A
-        /// offsets 768..796 survive; every other write, from any model, is purged.
+        /// addr is the decoded byte offset, not the raw recorded word. Only M9312A offsets 768..796
+        /// survive; every other write, from any model, is purged.
         /// </summary>
-        private static bool Purge(string model, int orgAddr, int value)
+        private static bool Purge(string model, int addr, int value)
         {
             bool purge = false;
             if (model == "M9312A")
             {
-                if (orgAddr == 0)
+                if (addr == 0)
                 {
                     purge = true; // CmdInterrupt
                 }
-                else if (orgAddr == 4)
+                else if (addr == 4)
                 {
                     purge = true; // StatInterruptMaskSet
                 }
-                else if (orgAddr == 52)
+                else if (addr == 52)
                 {
                     purge = true; // ILC WaitForTrigger 
                 }
-                else if (orgAddr == 120)
+                else if (addr == 120)
                 {
                     purge = true;
                 }
-                else if (orgAddr == 124)
+                else if (addr == 124)
                 {
                     purge = true;
                 }
-                else if (orgAddr == 548)
+                else if (addr == 548)
                 {
                     purge = true;
                 }
-                else if (768 <= orgAddr && orgAddr <= 796)
+                else if (768 <= addr && addr <= 796)
                 {
                     purge = false; // Levels
                 }
@@ -787,14 +787,14 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         {
             // Guards against re-entry: writing the forwarding register goes through the master
             // driver, which may call back here.
-            if (mIsFowardSettingChanging) return;
+            if (mIsForwardSettingChanging) return;
             // Repeated requests for the same target are skipped unless forced, so no redundant
             // forwarding writes are recorded.
             if (force || addr != mLastForwardingAddr)
             {
                 try
                 {
-                    mIsFowardSettingChanging = true;
+                    mIsForwardSettingChanging = true;
                     mLastForwardingAddr = addr;
                     if (addr != FORWARDING_OFF)
                     {
@@ -808,7 +808,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 }
                 finally
                 {
-                    mIsFowardSettingChanging = false;
+                    mIsForwardSettingChanging = false;
                 }
             }
         }

@@ -108,8 +108,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                     {
                         // The extension is cut off and the current tick count inserted before it,
                         // so each kept copy gets a distinct name beside the new file.
-                        string filenamefwoext = filepath.Substring(0, filepath.Length - this.GetFileExtension().Length);
-                        string longerfile = filenamefwoext + DateTime.Now.Ticks + GetFileExtension();
+                        string filenameWithoutExtension = filepath.Substring(0, filepath.Length - this.GetFileExtension().Length);
+                        string longerfile = filenameWithoutExtension + DateTime.Now.Ticks + GetFileExtension();
                         Directory.Move(filepath, longerfile);
                     }
                     else

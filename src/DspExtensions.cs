@@ -511,7 +511,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         public static Tuple<Complex[], Complex[]> ComputeABFromRF( this Complex[] rfCorrection )
         {
             // Compute IF interpolator filter from path.
-            var eqStep = (Complex[])Dsp.fft( rfCorrection, -1 );
+            var eqStep = Dsp.fft( rfCorrection, -1 );
             var AEq = new Complex[rfCorrection.Length];
             for (int i = 0; i < AEq.Length; i++)
             {

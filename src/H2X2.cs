@@ -233,8 +233,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport
 
         public override string ToString()
         {
-            return "[" + ((Complex)h11).ToString() + " " + ((Complex)h12).ToString()+ "; " 
-                        + ((Complex)h21).ToString() + " " + ((Complex)h22).ToString() + "]";
+            return "[" + h11.ToString() + " " + h12.ToString()+ "; " 
+                        + h21.ToString() + " " + h22.ToString() + "]";
         }
 
         #region operators
@@ -644,7 +644,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
         public static H2X2[] Fft(this H2X2[] input, int lengthToConsider, int direction)
         {
             int len = lengthToConsider;
-            var inputConjugateSymmetric = new H2X2[len];
+            var output = new H2X2[len];
             Complex[] path = new Complex[len];
             for (int n = 0; n < 4; n++)
             {
@@ -654,9 +654,9 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 }
 
                 Dsp.fft(path, path.Length, direction);
-                inputConjugateSymmetric.SetPath(n, path);
+                output.SetPath(n, path);
             }
-            return inputConjugateSymmetric;            
+            return output;            
         }
 
         public static H2X2[] Fft(this H2X2[] input, int direction)

@@ -655,8 +655,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport
                 // After each chunk the loop spins, yielding the thread, until the state register
                 // reports the whole FIFO, mFifoSize words, free. The next chunk size then comes
                 // from that reading.
-                int maxLen = mFifoSize;
-                while ((numWordsToWrite = mFifoStateReg.Read32()) < maxLen)
+                while ((numWordsToWrite = mFifoStateReg.Read32()) < mFifoSize)
                 {
                     Thread.Sleep(0);
                 }

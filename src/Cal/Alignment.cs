@@ -98,7 +98,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
 
         protected abstract void AllocateMemory(CommonModule commonModule,int id, int totalSize);
 
-        protected abstract System.Boolean Update(CommonModule commonModule,byte[] data, int byteOffset, int byteCount);
+        protected abstract bool Update(CommonModule commonModule,byte[] data, int byteOffset, int byteCount);
 
         #endregion
 
@@ -959,7 +959,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
                 var tableDataLength = (NUM_BITS_PER_WORD / tableID.BitsPerEntry) << 28 | length;
                 binary.Write(BitConverter.GetBytes(tableDataLength), 0, NUM_BYTES_PER_WORD);
                 var entries = table[DATA] as int[];
-                ReadDataEntries(binary, entries, tableID.BitsPerEntry, (int) length);
+                ReadDataEntries(binary, entries, tableID.BitsPerEntry, length);
             }
             else
             {
@@ -978,12 +978,12 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
 
             if (lengthX > 0)
             {
-                var numberEntriesY = table[DATA_Y_START_ENTRY] as float[];
+                var startEntriesY = table[DATA_Y_START_ENTRY] as float[];
                 var stepSizeEntriesY = table[DATA_Y_STEP_SIZE] as float[];
                 var lengthEntriesY = table[DATA_Y_LENGTH] as int[];
                 var entries = table[DATA] as int[][];
 
-                if ((numberEntriesY == null) || (stepSizeEntriesY == null) || (lengthEntriesY == null) || (entries == null))
+                if ((startEntriesY == null) || (stepSizeEntriesY == null) || (lengthEntriesY == null) || (entries == null))
                 {
                     LogMessage(null, LogLevel.Error, String.Format("One or more alignment data sets are null for alignment name: {0}", alignmentName));
                     return;
@@ -991,7 +991,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
 
                 // Every per-row array must have exactly lengthX elements; otherwise nothing is
                 // written and the caller still receives the table's id.
-                if ((lengthX != numberEntriesY.Length) || (lengthX != stepSizeEntriesY.Length) || (lengthX != lengthEntriesY.Length) || (lengthX != entries.Length))
+                if ((lengthX != startEntriesY.Length) || (lengthX != stepSizeEntriesY.Length) || (lengthX != lengthEntriesY.Length) || (lengthX != entries.Length))
                 {
                     LogMessage(null, LogLevel.Error, String.Format("One or more alignment data set lengths do not match for alignment name: {0}", alignmentName));
                     return;
@@ -1001,7 +1001,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.Cal
                 binary.Write(BitConverter.GetBytes((float)(table[DATA_X_STEP_SIZE])), 0, NUM_BYTES_PER_WORD);
                 binary.Write(BitConverter.GetBytes(lengthX), 0, NUM_BYTES_PER_WORD);
 
-                foreach (var value in numberEntriesY)
+                foreach (var value in startEntriesY)
                 {
                     binary.Write(BitConverter.GetBytes(value), 0, NUM_BYTES_PER_WORD);
                 }

@@ -20,8 +20,8 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
     /// </summary>
     public abstract class CommonRfModuleTest : CommonModuleTest
     {
-        private const int InternalTestErrorCode = -2147205102;
-        private const int InvalidSetupErrorCode = -2147203117;
+        internal const int InternalTestErrorCode = unchecked((int)0x80044012);
+        private const int InvalidSetupErrorCode = unchecked((int)0x800447D3);
 
         /// <summary>
         /// Starts unsignaled; the transition handler sets it and HwTriggerTest waits on it.

@@ -135,7 +135,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
             mIsInformational = false;
             mIsInclusiveUnits = true;
             mIsAddLimitsErrorMessage = true;
-            mCustomErrorCode = -2147205102;
+            mCustomErrorCode = CommonRfModuleTest.InternalTestErrorCode;
         }
 
         /// <summary>

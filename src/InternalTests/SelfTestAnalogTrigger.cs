@@ -142,7 +142,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
                             Units = Units.Volt.ToString(),
                             IsInclusiveLimits = true,
                             IsAddLimitsErrorMessage = false,
-                            CustomErrorCode = unchecked((int)0x80044012),
+                            CustomErrorCode = CommonRfModuleTest.InternalTestErrorCode,
                             CustomErrorMessage = errorMessage,
                             IsInformational = false,
                         });
@@ -178,7 +178,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
                             Units = "",
                             IsInclusiveLimits = true,
                             IsAddLimitsErrorMessage = false,
-                            CustomErrorCode = unchecked((int)0x80044012),
+                            CustomErrorCode = CommonRfModuleTest.InternalTestErrorCode,
                             CustomErrorMessage = errorMessage,
                             IsInformational = false,
                         });
@@ -200,7 +200,7 @@ namespace Keysight.ModularInstruments.M9xxxSupport.InternalTests
                             Units = "",
                             IsInclusiveLimits = true,
                             IsAddLimitsErrorMessage = false,
-                            CustomErrorCode = unchecked((int)0x80044012),
+                            CustomErrorCode = CommonRfModuleTest.InternalTestErrorCode,
                             CustomErrorMessage = errorMessage,
                             IsInformational = false,
                         });

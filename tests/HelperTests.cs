@@ -120,7 +120,7 @@ namespace M9xxxSupport.Tests
             Assert.Equal(1850e6, ChannelPlan.Frequency(Band.LteBandI, Direction.Uplink, 0));
             Assert.Equal(898.0125e6, ChannelPlan.Frequency(Band.LteBandV, Direction.Uplink, 801));
             Assert.Equal(1710.2e6, ChannelPlan.Frequency(Band.Gsm1800, Direction.Uplink, 512));
-            // The mended ranges.
+            // WCDMA ranges at their first channel.
             Assert.Equal(700.5e6, ChannelPlan.Frequency(Band.WcdmaBandXII, Direction.Uplink, 3702));
             Assert.Equal(860.04e6, ChannelPlan.Frequency(Band.WcdmaBandXIX, Direction.Downlink, 1024));
             Assert.Equal(815.04e6, ChannelPlan.Frequency(Band.WcdmaBandXIX, Direction.Uplink, 1024));
@@ -134,7 +134,7 @@ namespace M9xxxSupport.Tests
             Assert.Equal(
                 "Channel 200 is out of range for valid channels [1,124] for E-GSM 900 Uplink\n" +
                 "Channel 200 is out of range for valid channels [975,1024] for E-GSM 900 Uplink", outOfRange.Message);
-            // Channels below the mended Band IV and V downlink and Band XIV uplink ranges are refused.
+            // Channels below the Band IV and V downlink and Band XIV uplink ranges are refused.
             Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandIV, Direction.Downlink, 1000));
             Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandV, Direction.Downlink, 4000));
             Assert.Throws<ArgumentException>(() => ChannelPlan.Frequency(Band.WcdmaBandXIV, Direction.Uplink, 3600));
